@@ -85,8 +85,8 @@ public class DbHelper
             Exetime = cfgXml.SelectSingleNode("//DBServerInformation//ExeTime").InnerText;
             Exetime2 = cfgXml.SelectSingleNode("//DBServerInformation//ExeTime2").InnerText;
 
-            // These flags are only ever set to true, so changing one back to 0 takes effect only
-            // after a restart.
+            // Each flag is set from the file on every load: absent, or not "1", is off.
+            IsLocal = false;
             if (cfgXml.SelectSingleNode("//DBServerInformation//IsLocal").InnerText == "1")
             {
                 IsLocal = true;
@@ -95,6 +95,7 @@ public class DbHelper
             BackPath = cfgXml.SelectSingleNode("//DBServerInformation//BackUpDir").InnerText;
 
             XmlNode node = cfgXml.SelectSingleNode("//DBServerInformation//ChangeSrc");
+            IsMedstat = false;
             if (node != null)
             {
                 if (cfgXml.SelectSingleNode("//DBServerInformation//ChangeSrc").InnerText == "1")
@@ -104,6 +105,7 @@ public class DbHelper
             }
 
             node = cfgXml.SelectSingleNode("//DBServerInformation//IsBackup");
+            IsBackData = false;
             if (node != null)
             {
                 //备份数据库
@@ -117,6 +119,7 @@ public class DbHelper
             BackDays= cfgXml.SelectSingleNode("//DBServerInformation//BackUpDays").InnerText;
 
             node = cfgXml.SelectSingleNode("//DBServerInformation//IsCancelPresc");
+            IsCancelPresc = false;
             if (node != null)
             { 
                 //作废处方

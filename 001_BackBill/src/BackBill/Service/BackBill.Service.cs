@@ -47,6 +47,9 @@ namespace BackBill.Service
                 {
                     iInterval = 30;
                 }
+                timSyn.Interval = iInterval * 1000D;
+                timSyn.Elapsed += new System.Timers.ElapsedEventHandler(timSyn_Elapsed);
+                timSyn.Enabled = true;
             }
             catch (Exception ex)
             {
@@ -80,11 +83,11 @@ namespace BackBill.Service
 
             if (e.SignalTime.ToString("HH:mm:ss") == DbHelper.Exetime)
             {
+                System.Timers.Timer t = (System.Timers.Timer)source;
                 try
                 {
-                    System.Timers.Timer t = (System.Timers.Timer)source;
-                    // Ticks stop while the batch runs and resume only after every enabled step has
-                    // finished.
+                    // Ticks stop while the batch runs and resume when it ends, even after a step
+                    // has failed.
                     t.Enabled = false;
                     WriteLog("开始进行划价");
                     BackBillProc();
@@ -113,11 +116,14 @@ namespace BackBill.Service
                     }
 
 
-                    t.Enabled = true;
                 }
                 catch (Exception ex)
                 {
                     WriteLog(ex.Message);
+                }
+                finally
+                {
+                    t.Enabled = true;
                 }
 
             }
@@ -390,7 +396,7 @@ namespace BackBill.Service
                 DbHelper.LoadCfg();
                 if (!IsLocalCpy)
                 {
-                    stopwatch.Start();
+                    stopwatch.Restart();
                     WriteLog("开始测试角色模拟");
                     string shareMedia = DbHelper.ShareDir + @"\" + media_name;
                     string localMedia = DbHelper.LocalLogDir + @"\" + media_name;
@@ -404,8 +410,6 @@ namespace BackBill.Service
                     }
                     WriteLog("结束测试角色模拟");
                     stopwatch.Stop();
-                    // The stopwatch is never reset, so each logged time is cumulative: files
-                    // taking 40 ms and 30 ms log 40, then 70.
                     WriteLog(string.Format("角色模拟耗时{0}豪秒。", stopwatch.ElapsedMilliseconds));
 
                 }
@@ -413,7 +417,7 @@ namespace BackBill.Service
                 else
                 {
                     //本地局域网拷贝
-                    stopwatch.Start();
+                    stopwatch.Restart();
                     WriteLog("开始本地拷贝");
                     string shareMedia = DbHelper.BackPath + @"\" +media_name;
                     string localMedia = DbHelper.LocalLogDir + @"\" + media_name;

@@ -12,6 +12,7 @@ namespace BackBill.Service
         static void Main(string[] args)
         {
             ServiceBase[] ServicesToRun;
+            AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e) { HandleException((Exception)e.ExceptionObject); };
 
             ServicesToRun = new ServiceBase[] {
 

@@ -84,7 +84,10 @@ namespace BackBillCfg
         private static void AddNode(XmlElement parent, string name, string value)
         {
             XmlElement node = parent.OwnerDocument.CreateElement(name);
-            node.InnerText = value;
+            if (value.Length > 0)
+            {
+                node.InnerText = value;
+            }
             parent.AppendChild(node);
         }
 

@@ -94,15 +94,16 @@ namespace BackBill.Tests
                 values[name] = "0";
             foreach (string setting in settings)
                 values[setting.Substring(0, setting.IndexOf('='))] = setting.Substring(setting.IndexOf('=') + 1);
+            string[] sqlServer = { "ServerName", "UserName", "Password", "DataBase" };
             StringBuilder xml = new StringBuilder("<DBServerInformation><SQLServer>");
-            foreach (string name in new string[] { "ServerName", "UserName", "Password", "DataBase" })
+            foreach (string name in sqlServer)
                 xml.AppendFormat("<{0}>{1}</{0}>", name, svc::DBUtility.DESEncrypt.Encrypt(values[name]));
             xml.Append("</SQLServer>");
+            if (values["sharepwd"].Length > 0)
+                values["sharepwd"] = svc::DBUtility.DESEncrypt.Encrypt(values["sharepwd"]);
             foreach (KeyValuePair<string, string> pair in values)
             {
-                if (pair.Key == "sharepwd" && pair.Value.Length > 0)
-                    xml.AppendFormat("<sharepwd>{0}</sharepwd>", svc::DBUtility.DESEncrypt.Encrypt(pair.Value));
-                else if (!Array.Exists(new string[] { "ServerName", "UserName", "Password", "DataBase" }, n => n == pair.Key))
+                if (Array.IndexOf(sqlServer, pair.Key) < 0)
                     xml.AppendFormat("<{0}>{1}</{0}>", pair.Key, pair.Value);
             }
             File.WriteAllText(file, xml.Append("</DBServerInformation>").ToString());

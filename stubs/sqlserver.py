@@ -217,7 +217,7 @@ class Session:
 
 class Handler(socketserver.BaseRequestHandler):
     def read(self):
-        data, ptype = b'', None
+        data = b''
         while True:
             head = self.recv(8)
             ptype, status, length = struct.unpack('>BBH', head[:4])
@@ -253,8 +253,8 @@ class Handler(socketserver.BaseRequestHandler):
                     if session is None:
                         return
                 elif ptype == 0x01 and session:
-                    r = Reader(data, struct.unpack('<I', data[:4])[0])
-                    self.send(session.run(split_list(r.data[r.pos:].decode('utf-16-le'), ';'), {}, False))
+                    text = data[struct.unpack('<I', data[:4])[0]:].decode('utf-16-le')
+                    self.send(session.run(split_list(text, ';'), {}, False))
                 elif ptype == 0x03 and session:
                     self.send(self.rpc(session, data))
                 elif ptype == 0x06:

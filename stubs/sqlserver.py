@@ -175,8 +175,8 @@ class Session:
             db = m.group(1) or self.database
             self.server.file(db)
             args = m.group(4).strip()
-            if args.startswith('(') and args.endswith(')'):
-                args = args[1:-1]
+            if args.startswith('('):
+                raise SqlError(102, "Incorrect syntax near '('.")
             values = [self.literal(a, params) for a in split_list(args, ',')]
             self.execute_sqlite('insert into %s (db, proc, args) values (?, ?, ?)' % self.name('master', 'exec_log'),
                                 (db, m.group(3), json.dumps(values, ensure_ascii=False)))

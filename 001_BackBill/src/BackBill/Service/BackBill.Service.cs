@@ -179,7 +179,7 @@ namespace BackBill.Service
                         //划价床位费
                         WriteLog("划价床位费");
                         // The bill time is taken per patient, so it advances through the run.
-                        sSql = "exec inpbill.dbo.Up_BeforeBillBedChargeNew30 ( @patientId, @visitId, @billTime)";
+                        sSql = "exec inpbill.dbo.Up_BeforeBillBedChargeNew30 @patientId, @visitId, @billTime";
                         DbHelper.ExSqlSql(sSql,
                             new SqlParameter("@patientId", drPat["patient_id"].ToString()),
                             new SqlParameter("@visitId", drPat["visit_id"]),

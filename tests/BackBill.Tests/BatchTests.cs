@@ -96,6 +96,20 @@ namespace BackBill.Tests
         }
 
         [Fact]
+        public void ATickThatComesLateForExeTimeStillRunsTheBatchOnce()
+        {
+            sql.Exec("create database inpbill");
+            sql.WriteCfg(DbHelper.configFileName, "ExeTime=02:30:00");
+
+            // The tick due in the second 02:30:00 comes at 02:30:01.2.
+            Tick("02:29:59.6");
+            Tick("02:30:01.2");
+            Assert.Equal(2, Calls("Up_BeforeBillBedChargeNew30").Length);
+            Tick("02:30:02.2");
+            Assert.Equal(2, Calls("Up_BeforeBillBedChargeNew30").Length);
+        }
+
+        [Fact]
         public void FailedStatementsAreReportedAndTheBatchGoesOnAndTheTimerComesBack()
         {
             sql.WriteCfg(DbHelper.configFileName, "ExeTime=02:30:00", "IsBackup=1", "BackUpDays=x");

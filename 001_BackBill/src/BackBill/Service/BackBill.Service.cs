@@ -16,6 +16,7 @@ namespace BackBill.Service
     {
         private System.Timers.Timer timSyn;
         private bool IsLocalCpy = false;
+        private DateTime lastTick = DateTime.MinValue;
 
         public BackBillSvc()
         {
@@ -69,9 +70,9 @@ namespace BackBill.Service
         
 
         /// <summary>
-        /// Runs once a second. The batch fires only when the tick time, formatted as HH:mm:ss,
-        /// equals ExeTime exactly. ExeTime must therefore use two-digit fields such as "02:30:00".
-        /// If no tick's signal time falls on that second, the day's run is missed.
+        /// Runs once a second. The batch fires on the first tick at or past ExeTime since the tick
+        /// before, so a tick that drifts past that second or comes late still runs the day's batch,
+        /// once. ExeTime must use two-digit fields such as "02:30:00".
         /// </summary>
         public void OnScheduleTick(object source, ElapsedEventArgs e)
         {
@@ -81,7 +82,16 @@ namespace BackBill.Service
            // Reloaded on every tick, so an edited ExeTime or step flag applies without a restart.
            DbHelper.LoadCfg();
 
-            if (e.SignalTime.ToString("HH:mm:ss") == DbHelper.Exetime)
+            DateTime last = lastTick == DateTime.MinValue ? e.SignalTime.AddSeconds(-1) : lastTick;
+            lastTick = e.SignalTime;
+            TimeSpan exeAt;
+            DateTime due = DateTime.MaxValue;
+            if (TimeSpan.TryParseExact(DbHelper.Exetime, @"hh\:mm\:ss", null, out exeAt))
+            {
+                due = last.Date.Add(exeAt) > last ? last.Date.Add(exeAt) : last.Date.AddDays(1).Add(exeAt);
+            }
+
+            if (due <= e.SignalTime)
             {
                 System.Timers.Timer t = (System.Timers.Timer)source;
                 try

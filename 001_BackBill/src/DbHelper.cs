@@ -220,12 +220,14 @@ public class DbHelper
     public static bool ExSqlSql(string P_str_cmdtxt, params SqlParameter[] parameters)
     {
 
-        // Same contract as the overload above, with parameters bound by name.
+        // Same contract as the overload above, with parameters bound by name and reSqlDs's one-hour
+        // CommandTimeout, as BackupDB's backups outlast the default 30 seconds.
         SqlConnection Cnn = GetSqlCnn();
         Cnn.Open();
 
         SqlCommand comm = new SqlCommand(P_str_cmdtxt, Cnn);
         comm.Parameters.AddRange(parameters);
+        comm.CommandTimeout = 3600;
         try
         {
             comm.ExecuteNonQuery();

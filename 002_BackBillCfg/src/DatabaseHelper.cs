@@ -140,6 +140,7 @@ public class DatabaseHelper
         conn1.Open();
 
         SqlCommand cmd = new SqlCommand(P_str_cmdtxt, conn1);
+        cmd.CommandTimeout = 3600;
 
         try
         {

@@ -1,6 +1,7 @@
 extern alias svc;
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -107,6 +108,19 @@ namespace BackBill.Tests
             Assert.Equal(2, Calls("Up_BeforeBillBedChargeNew30").Length);
             Tick("02:30:02.2");
             Assert.Equal(2, Calls("Up_BeforeBillBedChargeNew30").Length);
+        }
+
+        [Fact]
+        public void ABackupThatTakesLongerThanThirtySecondsIsNotCutOff()
+        {
+            sql.WriteCfg(DbHelper.configFileName);
+            // The stand-in's backup waits while another connection holds the database, here for 35 s.
+            SqlConnection writer = new SqlConnection(string.Format("server=127.0.0.1,{0};uid=sa;pwd={1};database=ordadm;Pooling=false", sql.Port, SqlStandIn.Password));
+            writer.Open();
+            new SqlCommand("begin exclusive transaction", writer).ExecuteNonQuery();
+            System.Threading.Tasks.Task.Delay(35000).ContinueWith(t => writer.Dispose());
+
+            Assert.True(DbHelper.BackupDB("ordadm", Path.Combine(sql.Folder("backup"), "ordadm.bak")), DbHelper.MessageEx);
         }
 
         [Fact]

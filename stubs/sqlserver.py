@@ -5,8 +5,8 @@ Speaks TDS 7.4 on 127.0.0.1 as Mono's System.Data.SqlClient does: PRELOGIN (no e
 LOGIN7 (one login and password), SQL batches and RPC sp_executesql. Each database is a SQLite
 file in the data folder; `db.dbo.table` and `db..table` name a table of database db, a plain
 name one of the connection's database. `create database`, `backup database ... to disk = ...`,
-master..sysdatabases and getdate() work as SQL Server's do. `exec db.dbo.proc args` runs the
-hospital's procedures, which this project does not hold: each call is recorded in
+master..sysdatabases, getdate() and `select top n` work as SQL Server's do. `exec db.dbo.proc
+args` runs the hospital's procedures, which this project does not hold: each call is recorded in
 master..exec_log (db, proc, args as a JSON list), where a run reads it back.
 
     python3 stubs/sqlserver.py --port 14330 --data DIR --user sa --password PASSWORD
@@ -183,6 +183,9 @@ class Session:
             return None, [], -1
         sql = re.sub(r'\b([A-Za-z_]\w*)\.(?:\w+)?\.(\[?[A-Za-z_]\w*\]?)', lambda t: self.name(t.group(1), t.group(2)), sql)
         sql = re.sub(r'(?i)\bgetdate\(\)', "datetime('now','localtime')", sql)
+        if re.search(r'(?i)\blimit\b', sql):
+            raise SqlError(102, "Incorrect syntax near 'limit'.")
+        sql = re.sub(r'(?is)^select\s+top\s+(\d+)\s+(.*)$', r'select \2 limit \1', sql)
         return self.execute_sqlite(sql, params)
 
     def execute_sqlite(self, sql, params):

@@ -394,7 +394,7 @@ namespace BackBill.Service
             Stopwatch stopwatch = new Stopwatch();
 
             DataSet ds_media = new DataSet();
-            ds_media = DbHelper.reSqlDs("select media_name from MEDIA order by hits desc limit 2");
+            ds_media = DbHelper.reSqlDs("select top 2 media_name from MEDIA order by hits desc");
             WriteLog("读取数据库");
             foreach (DataRow row in ds_media.Tables[0].Rows)
             {

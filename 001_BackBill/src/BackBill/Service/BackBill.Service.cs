@@ -15,6 +15,7 @@ namespace BackBill.Service
     public partial class BackBillSvc : ServiceBase
     {
         private System.Timers.Timer timSyn;
+        private System.Timers.Timer timer;
         private bool IsLocalCpy = false;
         private DateTime lastTick = DateTime.MinValue;
 
@@ -59,7 +60,7 @@ namespace BackBill.Service
 
             // This timer is created outside the try, so the schedule still starts when loading the
             // settings throws.
-            System.Timers.Timer timer = new System.Timers.Timer();
+            timer = new System.Timers.Timer();
             timer.Interval = 1000D; //设置计时器事件间隔执行时间
             timer.Elapsed += new System.Timers.ElapsedEventHandler(OnScheduleTick); //到达时间的时候执行事件；
             timer.AutoReset = true;   //设置是执行一次（false）还是一直执行(true)；
@@ -475,7 +476,12 @@ namespace BackBill.Service
 
         protected override void OnStop()
         {
-            timSyn.Enabled = false;
+            // timSyn is not made when loading the settings in OnStart threw.
+            if (timSyn != null)
+            {
+                timSyn.Enabled = false;
+            }
+            timer.Enabled = false;
         }
 
 

@@ -298,6 +298,7 @@ public class DbHelper
         Db_Sqlca.Fill(Ds_Dccq);
         if (Ds_Dccq.Tables[0].Rows.Count > 0)
         {
+            SqlCnn.Dispose();
             return true;
         }
         SqlCnn.Dispose();

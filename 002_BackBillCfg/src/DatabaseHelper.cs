@@ -180,6 +180,7 @@ public class DatabaseHelper
         da1.Fill(ds1);
         if (ds1.Tables[0].Rows.Count > 0)
         {
+            conn1.Dispose();
             return true;
         }
         conn1.Dispose();

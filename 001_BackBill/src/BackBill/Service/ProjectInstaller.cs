@@ -27,7 +27,7 @@ namespace BackBill.Service
 
         private void serviceProcessInstaller_Committed(object sender, InstallEventArgs e)
         {
-                var serviceController = new ServiceController(this.serviceInstaller.ServiceName);
+                using (var serviceController = new ServiceController(this.serviceInstaller.ServiceName))
                 if (serviceController.Status == ServiceControllerStatus.Stopped)
                 {
                     serviceController.Start();

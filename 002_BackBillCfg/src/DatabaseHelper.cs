@@ -68,6 +68,7 @@ public class DatabaseHelper
 
         iTransSec = Int32.Parse(xd.SelectSingleNode("//DBServerInformation//TransSec").InnerText);
 
+        IsLocal = false;
         if (xd.SelectSingleNode("//DBServerInformation//IsLocal").InnerText == "1")
         {
             IsLocal = true;
@@ -76,6 +77,7 @@ public class DatabaseHelper
         BackPath = xd.SelectSingleNode("//DBServerInformation//BackUpDir").InnerText;
 
         XmlNode xn = xd.SelectSingleNode("//DBServerInformation//ChangeSrc");
+        IsMedstat = false;
         if (xn != null)
         {
             if (xd.SelectSingleNode("//DBServerInformation//ChangeSrc").InnerText == "1")
@@ -85,6 +87,7 @@ public class DatabaseHelper
         }
         // 备份数据
         xn = xd.SelectSingleNode("//DBServerInformation//IsBackup");
+        IsBackData = false;
         if (xn != null)
         {
             if (xd.SelectSingleNode("//DBServerInformation//IsBackup").InnerText == "1")
@@ -99,6 +102,7 @@ public class DatabaseHelper
         }
 
         xn = xd.SelectSingleNode("//DBServerInformation//IsCancelPresc");
+        IsCancelPresc = false;
         if (xn != null)
         {
             if (xd.SelectSingleNode("//DBServerInformation//IsCancelPresc").InnerText == "1")

@@ -170,9 +170,7 @@ public class DbHelper
 
     public static bool BackupDB(string databaseName, string filename)
     {
-        string strSql = "";
-
-        strSql = "backup database @databaseName to disk = @filename";
+        string strSql = "backup database @databaseName to disk = @filename";
         return ExSqlSql(strSql, new SqlParameter("@databaseName", databaseName), new SqlParameter("@filename", filename));
 
     }

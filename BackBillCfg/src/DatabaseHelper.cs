@@ -131,9 +131,7 @@ public class DatabaseHelper
     #region	备份数据库到文件
     public static bool BackupDB(string databaseName, string filename)
     {
-        string strCommand = "";
-
-        strCommand = @"backup database [" + (databaseName ?? "").Replace("]", "]]") + "] to disk = '" + (filename ?? "").Replace("'", "''") + "'";
+        string strCommand = @"backup database [" + (databaseName ?? "").Replace("]", "]]") + "] to disk = '" + (filename ?? "").Replace("'", "''") + "'";
         return DatabaseHelper.ExSqlSql(strCommand);
     }
 	#endregion

@@ -77,9 +77,6 @@ namespace BackBill.Service
         /// </summary>
         public void OnScheduleTick(object source, ElapsedEventArgs e)
         {
-            int hour = e.SignalTime.Hour;
-            int minute = e.SignalTime.Minute;
-            int second = e.SignalTime.Second;
            // Reloaded on every tick, so an edited ExeTime or step flag applies without a restart.
            DbHelper.LoadCfg();
 
@@ -394,16 +391,12 @@ namespace BackBill.Service
 
             Stopwatch stopwatch = new Stopwatch();
 
-            DataSet ds_media = new DataSet();
-            ds_media = DbHelper.reSqlDs("select top 2 media_name from MEDIA order by hits desc");
+            DataSet ds_media = DbHelper.reSqlDs("select top 2 media_name from MEDIA order by hits desc");
             WriteLog("读取数据库");
             foreach (DataRow row in ds_media.Tables[0].Rows)
             {
 
-                String media_name;
-
-
-                media_name = row["media_name"].ToString() ;
+                string media_name = row["media_name"].ToString();
                 DbHelper.LoadCfg();
                 if (!IsLocalCpy)
                 {

@@ -46,11 +46,11 @@ namespace DBUtility
             int len;
             len = Text.Length / 2;
             byte[] inputByteArray = new byte[len];
-            int x, account;
+            int x, i;
             for (x = 0; x < len; x++)
             {
-                account = Convert.ToInt32(Text.Substring(x * 2, 2), 16);
-                inputByteArray[x] = (byte)account;
+                i = Convert.ToInt32(Text.Substring(x * 2, 2), 16);
+                inputByteArray[x] = (byte)i;
             }
             des.Key = Encoding.ASCII.GetBytes(sKey);
             des.IV = Encoding.ASCII.GetBytes(sKey);

@@ -83,7 +83,7 @@ namespace RoleCpy
         /// Copies Source to Dest under the share credentials. An existing Dest is left as is and
         /// logged. If impersonation fails, nothing is copied and nothing is logged.
         /// </summary>
-        public static  void TestFunc(string userName,string WorkGroup,string Pwd, string Source, string Dest)
+        public static  void CopyAsUser(string userName,string WorkGroup,string Pwd, string Source, string Dest)
         {
             bool isImpersonate = false;
 

@@ -406,11 +406,11 @@ namespace BackBill.Service
                     string localMedia = DbHelper.LocalLogDir + @"\" + media_name;
                     if (!DbHelper.IsMedstat)
                     {
-                        RoleCpy.RoleCpy.TestFunc(DbHelper.ShareUid, DbHelper.ShareWorkGroup, DbHelper.SharePwd, shareMedia, localMedia);
+                        RoleCpy.RoleCpy.CopyAsUser(DbHelper.ShareUid, DbHelper.ShareWorkGroup, DbHelper.SharePwd, shareMedia, localMedia);
                     }
                     else
                     {
-                        RoleCpy.RoleCpy.TestFunc(DbHelper.ShareUid, DbHelper.ShareWorkGroup, DbHelper.SharePwd, localMedia, shareMedia);
+                        RoleCpy.RoleCpy.CopyAsUser(DbHelper.ShareUid, DbHelper.ShareWorkGroup, DbHelper.SharePwd, localMedia, shareMedia);
                     }
                     WriteLog("结束测试角色模拟");
                     stopwatch.Stop();

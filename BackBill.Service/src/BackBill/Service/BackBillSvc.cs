@@ -86,7 +86,11 @@ namespace BackBill.Service
             DateTime due = DateTime.MaxValue;
             if (TimeSpan.TryParseExact(DbHelper.Exetime, @"hh\:mm\:ss", null, out exeAt))
             {
-                due = last.Date.Add(exeAt) > last ? last.Date.Add(exeAt) : last.Date.AddDays(1).Add(exeAt);
+                due = last.Date.Add(exeAt);
+                if (due <= last)
+                {
+                    due = due.AddDays(1);
+                }
             }
 
             if (due <= e.SignalTime)
